@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Drawing;
 using BralaNia.PathFind;
@@ -147,5 +148,13 @@ namespace BralaNia.PathFind.Tests
       Assert.Equal(4, astar.FindPath(new Point(0, 0), new Point(4, 0), ref steps, out cost));
       Assert.Equal(new Point(4, 0), steps[3]);
     }//RepeatedSearchesFollowSizeChanges
+
+    [Fact]
+    public void ToolboxBitmapIsEmbedded()
+    {
+      ToolboxBitmapAttribute attribute = (ToolboxBitmapAttribute) TypeDescriptor.GetAttributes(typeof(AStar))[typeof(ToolboxBitmapAttribute)];
+
+      Assert.Equal(new Size(16, 16), attribute.GetImage(typeof(AStar)).Size);
+    }//ToolboxBitmapIsEmbedded
   }//AStarTests
 }//BralaNia.PathFind.Tests
