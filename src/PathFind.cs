@@ -426,7 +426,7 @@ namespace BralaNia.PathFind
 
         EstimateGoalCostEventArgs eargs = new EstimateGoalCostEventArgs(Pos, Dest);
         OnEstimateGoalCost(eargs);
-        FNodes[Pos.X, Pos.Y].HeuristicCost = eargs.Result;
+        FNodes[Pos.X, Pos.Y].HeuristicCost = eargs.Result * FHeuristicWeight;
 
         //set the current Cycle so nodes don't get re-processed next time
         FNodes[Pos.X, Pos.Y].Cycle = FCurrentCycle;

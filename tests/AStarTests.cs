@@ -91,6 +91,19 @@ namespace BralaNia.PathFind.Tests
     }//GoalEstimateComesFromEvent
 
     [Fact]
+    public void GreaterHeuristicWeightVisitsFewerCells()
+    {
+      double shortest, weighted;
+      int exact = Visits(Map(Open), new Point(0, 0), new Point(19, 10), out shortest);
+
+      AStar astar = Map(Open);
+      astar.HeuristicWeight = 5;
+
+      Assert.True(Visits(astar, new Point(0, 0), new Point(19, 10), out weighted) < exact);
+      Assert.Equal(9 + 10 * Math.Sqrt(2), shortest, 6);
+    }//GreaterHeuristicWeightVisitsFewerCells
+
+    [Fact]
     public void MaxStepsReturnsPartialPath()
     {
       AStar astar = Map(new string('.', 10));
