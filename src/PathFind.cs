@@ -307,14 +307,17 @@ namespace BralaNia.PathFind
         FNodes = new NodeData[FWidth, FHeight];
       }
 
+      //next cycle
+      FCurrentCycle++;
+
       //if the Cycle overflowed, reset all the nodes
       if(FCurrentCycle == 0)
+      {
         for(int x = 0; x < FWidth; x++)
           for(int y = 0; y < FHeight; y++)
             FNodes[x, y].Cycle = 0;
-
-      //next cycle
-      FCurrentCycle++;
+        FCurrentCycle++;
+      }
 
       //get first node
       NeedCell(Origin, Dest);

@@ -163,6 +163,19 @@ namespace BralaNia.PathFind.Tests
     }//RepeatedSearchesFollowSizeChanges
 
     [Fact]
+    public void SearchAfterCycleWrapFindsPath()
+    {
+      AStar astar = Map("......");
+      Point[] steps = null;
+      double cost;
+      for(int i = 0; i < 65535; i++)
+        astar.FindPath(new Point(0, 0), new Point(1, 0), ref steps, out cost);
+
+      steps = null;
+      Assert.Equal(5, astar.FindPath(new Point(0, 0), new Point(5, 0), ref steps, out cost));
+    }//SearchAfterCycleWrapFindsPath
+
+    [Fact]
     public void ToolboxBitmapIsEmbedded()
     {
       ToolboxBitmapAttribute attribute = (ToolboxBitmapAttribute) TypeDescriptor.GetAttributes(typeof(AStar))[typeof(ToolboxBitmapAttribute)];
