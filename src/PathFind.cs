@@ -343,8 +343,8 @@ namespace BralaNia.PathFind
         //if we've reached the goal node or the maximum steps, finish
         if(Pos == Dest || ps == finalSteps)
         {
-          if(Steps == null)
-          { //if you didn't give any place to save it, I'll do it for you
+          if(Steps == null || Steps.Length < ps)
+          { //if you didn't give any place (or enough) to save it, I'll do it for you
             Steps = new Point[ps];
           }
 
