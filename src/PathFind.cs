@@ -77,7 +77,7 @@ namespace BralaNia.PathFind
     /// but the shortest path is not found.
     /// if HeuristicWeight=1 the shortest path is found
     /// </summary>
-    private float FHeuristicWeight = (float) 1;
+    private float FHeuristicWeight = 1;
 
     /// <summary>
     /// This is the height of the map
@@ -350,7 +350,7 @@ namespace BralaNia.PathFind
 
           //traverse BACK through the nodes using the connectFrom pointer to
           // get the path + steps
-          for(int i = (int) (ps) - 1; i >= 0; i--)
+          for(int i = ps - 1; i >= 0; i--)
           {
             Steps[i] = Pos;
             Pos = FNodes[Pos.X, Pos.Y].ConnectFrom;
