@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Collections;
-using System.Runtime.CompilerServices;
 
 namespace BralaNia.PathFind
 {
