@@ -241,7 +241,7 @@ namespace BralaNia.PathFind
 
       public Point RemoveFirst()
       {
-        Point result = ((Point) FQueue[0]);
+        Point result = (Point) FQueue[0];
         FQueue.RemoveAt(0);
 
         return result;
